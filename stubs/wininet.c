@@ -6,10 +6,8 @@
 #include <stdlib.h>
 #include <string.h>
 
-#define INTERNET_OPTION_PROXY 38
 #define INTERNET_OPEN_TYPE_DIRECT 1
 #define INTERNET_OPEN_TYPE_PROXY 3
-#define ERROR_INVALID_PARAMETER 87
 #define ERROR_INSUFFICIENT_BUFFER 122
 
 typedef struct {
@@ -24,10 +22,6 @@ int InternetQueryOption(void *hInternet, int dwOption, void *lpBuffer, int *lpdw
     int needed = sizeof(INTERNET_PROXY_INFO) + (proxy ? strlen(proxy) + 1 : 0);
     INTERNET_PROXY_INFO *info = lpBuffer;
 
-    if (dwOption != INTERNET_OPTION_PROXY) {
-        errno = ERROR_INVALID_PARAMETER;
-        return 0;
-    }
     if (lpBuffer == NULL || *lpdwBufferLength < needed) {
         *lpdwBufferLength = needed;
         errno = ERROR_INSUFFICIENT_BUFFER;
