@@ -86,7 +86,8 @@ namespace AutoUpdate
             foreach (string l in lines)
             {
                 string[] nodes = l.Trim().Split(new char[] { '\t' });
-                if (nodes.Length != 2)
+                if (nodes.Length != 2 || Path.IsPathRooted(nodes[0]) ||
+                    Array.IndexOf(nodes[0].Split(new char[] { '\\', '/' }), "..") >= 0)
                     continue;
 
                 if (!File.Exists(AppDomain.CurrentDomain.BaseDirectory + nodes[0]))
@@ -117,7 +118,14 @@ namespace AutoUpdate
 
         private void StartBrowser()
         {
-            Process.Start(AppDomain.CurrentDomain.BaseDirectory + "dalrano.exe");
+            try
+            {
+                Process.Start(AppDomain.CurrentDomain.BaseDirectory + "dalrano.exe");
+            }
+            catch (Exception ex)
+            {
+                this.Invoke(new AlertDelegate(Alert), this, ex.Message);
+            }
             this.Invoke(new ThreadStart(this.Close));
         }
 

@@ -45,16 +45,19 @@ public class StartupFormTests : IDisposable
         if (Directory.Exists(Home + "update"))
             Directory.Delete(Home + "update", true);
         File.Delete(Home + "new.dll");
+        File.Delete(Home + "../outside.dll");
         File.Copy(Home + "xunit.assert.dll", Home + "lib.dll", true);
         Serve("new.dll", "new file");
         Serve("lib.dll", "lib at 9.9.9.9");
-        Serve("update.inf", "new.dll\t1.0.0.0\nlib.dll\t9.9.9.9\r\n" +
+        File.WriteAllText(Path.Combine(served, "outside.dll"), "outside the program's folder");
+        Serve("update.inf", "new.dll\t1.0.0.0\nlib.dll\t9.9.9.9\r\n..\\outside.dll\t1.0.0.0\n" +
             "AutoUpdate.exe\t" + FileVersionInfo.GetVersionInfo(Home + "AutoUpdate.exe").FileVersion + "\n" +
             "a malformed line\n");
 
         Assert.Empty(Run(StartServer()));
         Assert.Equal("new file", File.ReadAllText(Home + "new.dll"));
         Assert.Equal("lib at 9.9.9.9", File.ReadAllText(Home + "lib.dll"));
+        Assert.False(File.Exists(Home + "../outside.dll"));
         AssertClientStarted();
     }
 
