@@ -86,8 +86,7 @@ namespace AutoUpdate
             foreach (string l in lines)
             {
                 string[] nodes = l.Trim().Split(new char[] { '\t' });
-                if (nodes.Length != 2 || Path.IsPathRooted(nodes[0]) ||
-                    Array.IndexOf(nodes[0].Split(new char[] { '\\', '/' }), "..") >= 0)
+                if (nodes.Length != 2 || Array.IndexOf(nodes[0].Split(new char[] { '\\', '/' }), "..") >= 0)
                     continue;
 
                 if (!File.Exists(AppDomain.CurrentDomain.BaseDirectory + nodes[0]))
