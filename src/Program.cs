@@ -60,8 +60,7 @@ namespace AutoUpdate
                             struct_IPI = (WinINet.Struct_INTERNET_PROXY_INFO)Marshal.PtrToStructure(intPtr,
                                                         typeof(WinINet.Struct_INTERNET_PROXY_INFO));
 
-                            string strProxy = Marshal.PtrToStringAnsi(struct_IPI.proxy);
-                            return strProxy;
+                            return Marshal.PtrToStringAnsi(struct_IPI.proxy);
                         }
                     }
                 }
