@@ -141,8 +141,7 @@ namespace AutoUpdate
 
         private void SetUpdateInfo(string s)
         {
-            ThreadStart method = new ThreadStart(() => { label1.Text = s; });
-            this.Invoke(method);
+            this.Invoke(new ThreadStart(() => { label1.Text = s; }));
         }
 
         private void DownloadFile(string file, string version)
